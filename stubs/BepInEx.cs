@@ -14,13 +14,11 @@ namespace BepInEx
     {
         public string GUID { get; }
         public string Name { get; }
-        public string Version { get; }
 
         public BepInPlugin(string GUID, string Name, string Version)
         {
             this.GUID = GUID;
             this.Name = Name;
-            this.Version = Version;
         }
     }
 
@@ -84,11 +82,11 @@ namespace BepInEx.Logging
 {
     public class ManualLogSource
     {
-        public string SourceName { get; }
+        private readonly string sourceName;
 
         public ManualLogSource(string sourceName)
         {
-            SourceName = sourceName;
+            this.sourceName = sourceName;
         }
 
         public void LogInfo(object data) => Log("Info", data);
@@ -96,7 +94,7 @@ namespace BepInEx.Logging
 
         private void Log(string level, object data)
         {
-            Console.WriteLine("[{0,-7}:{1}] {2}", level, SourceName, data);
+            Console.WriteLine("[{0,-7}:{1}] {2}", level, sourceName, data);
         }
     }
 }
